@@ -89,6 +89,7 @@ namespace ZenneVio.RenmeVex.Updater
                             XmlNode node = doc.SelectSingleNode("//Update");
                             ImageLib.Common.NewFWVer = node.Attributes["NewVersion"].Value;
                             firmwareUrl = node.Attributes["URL"].Value;
+                            firmwareChecksum = node.Attributes["Checksum"].Value;
                         }
                         catch
                         {
@@ -116,6 +117,7 @@ namespace ZenneVio.RenmeVex.Updater
                     doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + swInfo);
                     XmlNode node = doc.SelectSingleNode("//Update");
                     softwareUrl = node.Attributes["URL"].Value;
+                    softwareChecksum = node.Attributes["Checksum"].Value;
                 }
                 catch
                 {
@@ -167,7 +169,7 @@ namespace ZenneVio.RenmeVex.Updater
                     FrmDialog frmd = new FrmDialog(Resources.Strings.notifyIconMiddleText, Resources.Strings.UpToDate,
                     Utils.Common.MyDialogType.OK);
                     frmd.ShowDialog(this);
-                    Trace.Information("Up to date");
+                    TraceMiddleware.Information("Up to date");
                 }
             }
             updating = false;

@@ -1,0 +1,11 @@
+namespace ZenneVio.RenmeVex.Utils
+{
+    public static class Common
+    {
+        public enum MyDialogType
+        {
+            OK,
+            YesNo
+        }
+    }
+}
