@@ -1,6 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Windows.Forms;
 using Xunit;
 using ZenneVio.RenmeVex.Utils;
 using Camera = ZenneVio.RenmeVex.ImageLib.Common;
@@ -24,6 +25,7 @@ namespace ZenneVio.RenmeVex.Updater.Tests
             Camera.DevicePath = camera;
             Camera.NewFWVer = "20090101";
             using (HttpListener server = Releases.Serve(releases))
+            using (Dialogs dialogs = new Dialogs(DialogResult.OK))
             {
                 UpdateProcess process = new UpdateProcess(Releases.Prefix + "files/Firmware/20090101/KidCamFW.zip", "", Checksum.GetChecksum(zip), "");
                 process.ShowDialog();

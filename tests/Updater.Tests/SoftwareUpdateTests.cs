@@ -18,17 +18,21 @@ namespace ZenneVio.RenmeVex.Updater.Tests
             string url = Releases.Prefix + "files/Software/1.1.0.0/PhotoWareSetup.msi";
             string installer = Path.Combine(Folder.GetUpdateFolder(), "PhotoWareSetup.exe");
             File.Delete(installer);
-            using (HttpListener server = Releases.Serve(releases))
+            // a dialog, which the update must not show, is answered
+            using (Dialogs dialogs = new Dialogs(DialogResult.OK))
             {
-                UpdateProcess process = new UpdateProcess("", url, "", checksum);
-                process.ShowDialog();
-                Assert.True(process.SetUpNow);
-                Assert.Equal(content, File.ReadAllBytes(installer));
+                using (HttpListener server = Releases.Serve(releases))
+                {
+                    UpdateProcess process = new UpdateProcess("", url, "", checksum);
+                    process.ShowDialog();
+                    Assert.True(process.SetUpNow);
+                    Assert.Equal(content, File.ReadAllBytes(installer));
+                }
+                // the server is gone: the installer already there is taken
+                UpdateProcess again = new UpdateProcess("", url, "", checksum);
+                again.ShowDialog();
+                Assert.True(again.SetUpNow);
             }
-            // the server is gone: the installer already there is taken
-            UpdateProcess again = new UpdateProcess("", url, "", checksum);
-            again.ShowDialog();
-            Assert.True(again.SetUpNow);
         }
 
         [Fact]
