@@ -120,6 +120,10 @@ namespace ZenneVio.RenmeVex.Updater
             TraceMiddleware.Information("download successful:" + fw_file_path);
             try
             {
+                if (fireware_checksum != Checksum.GetChecksum(fw_file_path))
+                {
+                    throw new InvalidDataException("Checksum mismatch: " + fw_file_path);
+                }
                 string strTargetFolder;
                 strTargetFolder = Path.Combine(Folder.GetUpdateFolder(), "FwData\\");
                 if (Directory.Exists(strTargetFolder))
@@ -242,6 +246,10 @@ namespace ZenneVio.RenmeVex.Updater
             try
             {
                 FileInfo fi = new FileInfo(sw_file_path);
+                if (software_checksum != Checksum.GetChecksum(sw_file_path))
+                {
+                    throw new InvalidDataException("Checksum mismatch: " + sw_file_path);
+                }
                 try { System.Diagnostics.Process.Start(sw_file_path); }
                 catch{ }                
                 m_setupNow = true;

@@ -38,6 +38,26 @@ namespace ZenneVio.RenmeVex.Updater.Tests
         }
 
         [Fact]
+        public void FirmwareWhoseChecksumDiffersIsNotCopied()
+        {
+            string releases = Releases.NewFolder();
+            string zip = Path.Combine(Directory.CreateDirectory(Path.Combine(releases, "Firmware", "20090101")).FullName, "KidCamFW.zip");
+            ZipFile.CreateFromDirectory(Releases.NewFolder(), zip);
+            string camera = Releases.NewFolder() + Path.DirectorySeparatorChar;
+            File.WriteAllText(camera + "SQFWVER.txt", "SQFWVER.20080801");
+            Camera.DevicePath = camera;
+            Camera.NewFWVer = "20090101";
+            using (HttpListener server = Releases.Serve(releases))
+            using (Dialogs dialogs = new Dialogs(DialogResult.OK))
+            {
+                UpdateProcess process = new UpdateProcess(Releases.Prefix + "files/Firmware/20090101/KidCamFW.zip", "", "0123", "");
+                process.ShowDialog();
+                Assert.Equal(SoftHardwareUpdate.UpdateCode.UpdateFail, process.UpdateCode);
+            }
+            Assert.Equal("20080801", Camera.GetFWVersionInfo());
+        }
+
+        [Fact]
         public void FirmwareVersionIsEmptyWithoutSQFWVER()
         {
             Camera.DevicePath = Releases.NewFolder() + Path.DirectorySeparatorChar;

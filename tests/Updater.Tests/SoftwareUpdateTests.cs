@@ -35,13 +35,17 @@ namespace ZenneVio.RenmeVex.Updater.Tests
             }
         }
 
-        [Fact]
-        public void FailedDownloadShowsTheConnectionProblem()
+        [Theory]
+        [InlineData("Missing.msi")]
+        [InlineData("PhotoWareSetup.msi")] // served, but not the file that the checksum names
+        public void FailedDownloadShowsTheConnectionProblemAndStartsNothing(string name)
         {
-            using (HttpListener server = Releases.Serve(Releases.NewFolder()))
+            string releases = Releases.NewFolder();
+            Releases.Add(releases, "Software", "1.1.0.0", "PhotoWareSetup.msi", new byte[] { 1, 2, 3 });
+            using (HttpListener server = Releases.Serve(releases))
             using (Dialogs dialogs = new Dialogs(DialogResult.OK))
             {
-                UpdateProcess process = new UpdateProcess("", Releases.Prefix + "files/Software/1.1.0.0/Missing.msi", "", "");
+                UpdateProcess process = new UpdateProcess("", Releases.Prefix + "files/Software/1.1.0.0/" + name, "", "0123");
                 process.ShowDialog();
                 Assert.False(process.SetUpNow);
                 Assert.Equal(new[] { "You have encountered a problem with your Internet connection. Please make sure you are connected and try again." }, dialogs.Shown);
