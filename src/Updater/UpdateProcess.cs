@@ -32,7 +32,7 @@ namespace ZenneVio.RenmeVex.Updater
         SoftHardwareUpdate.UpdateCode code;
 
         private string url_sw, url_fw;
-        private string fireware_checksum, software_checksum;
+        private string firmware_checksum, software_checksum;
         private bool m_setupNow = false;
         public UpdateProcess(string firmwareurl, string softwareurl, string firmwareChecksum, string softwareChecksum)
         {
@@ -41,7 +41,7 @@ namespace ZenneVio.RenmeVex.Updater
             //
             url_fw = firmwareurl;
             url_sw = softwareurl;
-            fireware_checksum = firmwareChecksum;
+            firmware_checksum = firmwareChecksum;
             software_checksum = softwareChecksum;
             InitializeComponent();
             GetResources();
@@ -80,7 +80,7 @@ namespace ZenneVio.RenmeVex.Updater
                     return;
                 }
                 df_sw = new DownloadFile(url_sw, sw_file_path);
-                df_sw.OverrdeFile = true;
+                df_sw.OverrideFile = true;
                 df_sw.Finished += new EventHandler(SwFinished);
                 df_sw.DataReceived += new EventHandler<DownLoadEventArgs>(FwDownloadEve);
                 df_sw.ExceptionHandle += new EventHandler(this.FwExceptionHandle);
@@ -99,13 +99,13 @@ namespace ZenneVio.RenmeVex.Updater
             fw_file_path = Path.Combine(Folder.GetUpdateFolder(), fileName);
             this.Text = Resources.Strings.notifyIconMiddleTextFW;
             labInfo.Text = Resources.Strings.DownloadingNewFirmwareVersion;
-            if (File.Exists(fw_file_path) && fireware_checksum == Checksum.GetChecksum(fw_file_path))
+            if (File.Exists(fw_file_path) && firmware_checksum == Checksum.GetChecksum(fw_file_path))
             {
                 FwFinished(null,null);
                 return;
             }
             df_fw = new DownloadFile(url_fw, fw_file_path);
-            df_fw.OverrdeFile = true;
+            df_fw.OverrideFile = true;
             df_fw.Finished += new EventHandler(FwFinished);
             df_fw.DataReceived += new EventHandler<DownLoadEventArgs>(FwDownloadEve);
             df_fw.ExceptionHandle += new EventHandler(this.FwExceptionHandle);
@@ -120,7 +120,7 @@ namespace ZenneVio.RenmeVex.Updater
             TraceMiddleware.Information("download successful:" + fw_file_path);
             try
             {
-                if (fireware_checksum != Checksum.GetChecksum(fw_file_path))
+                if (firmware_checksum != Checksum.GetChecksum(fw_file_path))
                 {
                     throw new InvalidDataException("Checksum mismatch: " + fw_file_path);
                 }

@@ -32,7 +32,7 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
         /// <summary>
         /// True: an existing file at the path is overwritten.
         /// </summary>
-        public bool OverrdeFile = false;
+        public bool OverrideFile = false;
 
         private string m_url;
         private string m_path;
@@ -71,7 +71,7 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
                 m_request = (HttpWebRequest)WebRequest.Create(m_url);
                 using (WebResponse response = m_request.GetResponse())
                 using (Stream input = response.GetResponseStream())
-                using (FileStream output = new FileStream(m_path, OverrdeFile ? FileMode.Create : FileMode.CreateNew))
+                using (FileStream output = new FileStream(m_path, OverrideFile ? FileMode.Create : FileMode.CreateNew))
                 {
                     DownLoadEventArgs e = new DownLoadEventArgs();
                     e.DownFileInfo = new DownFileInfo();
