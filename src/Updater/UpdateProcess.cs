@@ -82,8 +82,8 @@ namespace ZenneVio.RenmeVex.Updater
                 df_sw = new DownloadFile(url_sw, sw_file_path);
                 df_sw.OverrideFile = true;
                 df_sw.Finished += new EventHandler(SwFinished);
-                df_sw.DataReceived += new EventHandler<DownLoadEventArgs>(FwDownloadEve);
-                df_sw.ExceptionHandle += new EventHandler(this.FwExceptionHandle);
+                df_sw.DataReceived += new EventHandler<DownLoadEventArgs>(DownloadDataReceived);
+                df_sw.ExceptionHandle += new EventHandler(this.DownloadExceptionHandle);
                 df_sw.Start();
             }
             else
@@ -107,8 +107,8 @@ namespace ZenneVio.RenmeVex.Updater
             df_fw = new DownloadFile(url_fw, fw_file_path);
             df_fw.OverrideFile = true;
             df_fw.Finished += new EventHandler(FwFinished);
-            df_fw.DataReceived += new EventHandler<DownLoadEventArgs>(FwDownloadEve);
-            df_fw.ExceptionHandle += new EventHandler(this.FwExceptionHandle);
+            df_fw.DataReceived += new EventHandler<DownLoadEventArgs>(DownloadDataReceived);
+            df_fw.ExceptionHandle += new EventHandler(this.DownloadExceptionHandle);
             df_fw.Start();
         }
         delegate void NotifyDelegate();
@@ -222,7 +222,7 @@ namespace ZenneVio.RenmeVex.Updater
             Close();
         }
 
-        private void FwExceptionHandle(object sender, EventArgs e)
+        private void DownloadExceptionHandle(object sender, EventArgs e)
         {
             if (this.InvokeRequired)
             {
@@ -295,7 +295,7 @@ namespace ZenneVio.RenmeVex.Updater
                 prog.Value += value;
             }
         }
-        private void FwDownloadEve(object obj, DownLoadEventArgs eDown)
+        private void DownloadDataReceived(object obj, DownLoadEventArgs eDown)
         {
             if (this.InvokeRequired)
             {
