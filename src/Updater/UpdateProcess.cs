@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Text;
 using System.Windows.Forms;
 namespace ZenneVio.RenmeVex.Updater
 {
@@ -124,8 +123,7 @@ namespace ZenneVio.RenmeVex.Updater
                 {
                     throw new InvalidDataException("Checksum mismatch: " + fw_file_path);
                 }
-                string strTargetFolder;
-                strTargetFolder = Path.Combine(Folder.GetUpdateFolder(), "FwData\\");
+                string strTargetFolder = Path.Combine(Folder.GetUpdateFolder(), "FwData\\");
                 if (Directory.Exists(strTargetFolder))
                 {
                     Directory.Delete(strTargetFolder, true);
@@ -174,8 +172,7 @@ namespace ZenneVio.RenmeVex.Updater
             catch
             {
                 labInfo.Text = Resources.Strings.UpdateFirmwareFail;
-                StringBuilder strTempInfo = new StringBuilder(256);
-                TraceMiddleware.Error("Fail to update firmware" + strTempInfo.ToString());
+                TraceMiddleware.Error("Fail to update firmware");
                 code = SoftHardwareUpdate.UpdateCode.UpdateFail;
             }
             finally
@@ -245,7 +242,6 @@ namespace ZenneVio.RenmeVex.Updater
             }
             try
             {
-                FileInfo fi = new FileInfo(sw_file_path);
                 if (software_checksum != Checksum.GetChecksum(sw_file_path))
                 {
                     throw new InvalidDataException("Checksum mismatch: " + sw_file_path);
